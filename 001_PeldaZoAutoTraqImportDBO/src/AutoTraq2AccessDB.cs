@@ -365,14 +365,14 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                 string description = (dr["CatDescription"] is DBNull) ? null : (string)dr["CatDescription"];
                                 bool deleted = (bool)dr["Deleted"];
 
-                                // The category expires 60 seconds after the read. The flag
-                                // argument is true only for category IDs above 4, so IDs 1 to 4
-                                // pass false.
+                                // A deleted category is dated deleted at the read; one that is not
+                                // deleted gets MinValue. The flag argument is true only for
+                                // category IDs above 4, so IDs 1 to 4 pass false.
                                 keyCategory = new LegacyFobCategoryInformation(
                                     (IComparable)keyCategoryID,
                                     name,
                                     description,
-                                    DateTimeOffset.Now.AddSeconds(60), 
+                                    deleted ? DateTimeOffset.Now : DateTimeOffset.MinValue, 
                                     keyCategoryID > 4, 
                                     new SimpleTimingInfo(DateTimeOffset.Now, DateTimeOffset.Now));
                             }
@@ -477,6 +477,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                 }
 
                                 supervisor = new LegacySupervisorInformation(supervisorID);
+                                supervisor.Privileges = privileges;
                                 supervisor.Address = BasicPhysicalAddress.NONE;
                                 supervisor.SetFullName(supervisorName);
                                 // Supervisors have no stored start date, so MinValue means
@@ -765,10 +766,8 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                     
                                         histFobInfo.FobSettings = settings;
 
-                                        // Here Deleted is read as a byte and any nonzero value
-                                        // counts. The other readers cast the same column name to
-                                        // bool.
-                                        if ((byte)dr["Deleted"] != 0)
+                                        // Deleted is a bool column, as in the other readers.
+                                        if ((bool)dr["Deleted"])
                                         {
                                             histFobInfo.Deleted = true;
                                         }

@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 
-using PeldaZo.ASync;
-using PeldaZo.Compat;
 using PeldaZo.Cradle;
 using PeldaZo.DBO;
-using PeldaZo.DBO.Configuration;
 using PeldaZo.DBO.Fobs;
-using PeldaZo.DBO.FVN;
 using PeldaZo.DBO.Locks;
 using PeldaZo.DBO.Users;
 using PeldaZo.Fobs.DBO;
@@ -551,8 +546,9 @@ namespace PeldaZo.AutoTraq.Import.DBO
     }
 
     /// <summary>
-    /// Category IDs above 4 pass true to the category constructor, and IDs 1 to 4 pass false. Every
-    /// category gets an expiry one minute from now and timing info stamped with the current time.
+    /// Category IDs above 4 pass true to the category constructor, and IDs 1 to 4 pass false. A
+    /// deleted category is dated deleted at the read, any other gets MinValue; every category gets
+    /// timing info stamped with the current time.
     /// </summary>
     public IEnumerable<LegacyFobCategoryInformation> EnumerateKeyCategories (
                                                         Func<Exception, bool> errorHandler )
@@ -590,7 +586,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                           keyCategoryID,
                                           categoryName,
                                           categoryDescription,
-                                          DateTimeOffset.Now.AddSeconds(1*60),
+                                          bDeleted != 0 ? DateTimeOffset.Now : DateTimeOffset.MinValue,
                                           (keyCategoryID > 4 ),
                                           new SimpleTimingInfo ( DateTimeOffset.Now, DateTimeOffset.Now ) );
 
@@ -696,6 +692,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                     privileges |= UserPrivileges.CanDeleteLocks;
 
                   supInfo = new LegacySupervisorInformation ( supervisorID );
+                  supInfo.Privileges = privileges;
 
                   supInfo.Address = BasicPhysicalAddress.NONE;
                   supInfo.SetFullName ( supervisorName);

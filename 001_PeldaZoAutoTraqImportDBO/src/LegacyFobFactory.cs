@@ -15,13 +15,13 @@ namespace PeldaZo.AutoTraq.Import.DBO
 		}
 		#endregion
 		#region Properties
-		public static FobFactory Instance => _instance;
+		public static LegacyFobFactory Instance => _instance;
 		#endregion
 		#region Implementation
 		/// <summary>
 		/// One shared instance; the constructor is protected, so callers reach it through Instance.
 		/// </summary>
-		static private FobFactory _instance = new LegacyFobFactory();
+		static private LegacyFobFactory _instance = new LegacyFobFactory();
 		#endregion
 		#region Methods
 		public override IFobInfo CreateFobInfo(IDistributor distributor, IFobType fobtype, int keycode, int keyindex)

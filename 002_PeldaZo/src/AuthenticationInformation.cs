@@ -31,8 +31,8 @@ namespace PeldaZo {
 		/// The server name nicely formatted (Uppercase, expanded localhost)
 		/// </summary>
 		public string GetServerNamePretty() {
-			// Remote names are returned unchanged, not upper-cased.
-			if (!IsLocalMachine) return Server;
+			// Remote names are upper-cased as they are.
+			if (!IsLocalMachine) return Server?.ToUpperInvariant();
 			// The instance is everything after the first backslash. For example ".\SQLEXPRESS" on
 			// machine "pc1" becomes "PC1\SQLEXPRESS", while "." alone becomes "PC1".
 			string instance = Server.IndexOf("\\") > 0 ? Server.Substring(Server.IndexOf("\\") + 1) : "";
