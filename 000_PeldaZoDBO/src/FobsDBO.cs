@@ -37,8 +37,6 @@ namespace PeldaZo.Fobs.DBO
 
 	public class DefaultFobFactory : FobFactory
 	{
-		public static DefaultFobFactory Instance { get; } = new DefaultFobFactory();
-
 		protected DefaultFobFactory()
 		{
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace PeldaZo.DBO.Users
 {
@@ -39,7 +40,7 @@ namespace PeldaZo.DBO.Users
 
 		public override string ToString()
 		{
-			return string.Join(", ", new[] { Street, City, State, Zip }).Trim(' ', ',');
+			return string.Join(", ", new[] { Street, City, State, Zip }.Where(part => !string.IsNullOrEmpty(part)));
 		}
 	}
 
