@@ -10,6 +10,7 @@ namespace PeldaZo.Examples
     /// <summary>
     /// Reads a legacy AutoTraq 2 database and prints what it holds:
     ///   ImportExample access FILE [PASSWORD]
+    ///   ImportExample sql SERVER DATABASE USER PASSWORD
     /// </summary>
     static class Program
     {
@@ -21,9 +22,22 @@ namespace PeldaZo.Examples
             {
                 source = new AutoTraq2AccessDB(new SourceConnectionInfo { Path = args[1], Password = args.Length > 2 ? args[2] : "" }, log);
             }
+            else if (args.Length == 5 && args[0] == "sql")
+            {
+                var connInfo = new SourceConnectionInfo { Path = args[1], Database = args[2], Username = args[3], Password = args[4] };
+                var databases = AutoTraqSQLDB.AttemptGetDatabaseNames(connInfo);
+                Console.WriteLine("Databases on {0}: {1}", args[1], databases == null ? "(could not connect)" : string.Join(", ", databases));
+                if (!AutoTraqSQLDB.AttemptCheckDatabaseConnection(connInfo))
+                {
+                    Console.Error.WriteLine("Cannot connect to database {0} on {1}.", args[2], args[1]);
+                    return 1;
+                }
+                source = new AutoTraqSQLDB(connInfo, log);
+            }
             else
             {
                 Console.Error.WriteLine("usage: ImportExample access FILE [PASSWORD]");
+                Console.Error.WriteLine("       ImportExample sql SERVER DATABASE USER PASSWORD");
                 return 2;
             }
 

@@ -205,17 +205,17 @@ namespace PeldaZo.Tests
 			Assert.Equal(new[] { 1, 2, 3 }, source.EnumerateUsers(x => false).Select(u => (int)u.UserID));
 			Assert.Contains("UserID = 4", Log.ToString());
 		}
-	}
 
-	public class AccessImportTests : ImportSourceTests
-	{
-		protected override IAutoTraqImportSourceDB Open(bool withBadRows)
+		/// <summary>
+		/// Makes a SQLite file from a sample script in examples/, with the fixture's bad rows when
+		/// asked.
+		/// </summary>
+		protected static void MakeDatabase(string file, string sampleScript, bool withBadRows)
 		{
-			string file = Path.Combine(Path.GetTempPath(), "peldazo-test-" + Guid.NewGuid().ToString("N") + ".mdb");
-			string script = File.ReadAllText(RepositoryPath("examples/legacy-access.sql"));
+			string script = File.ReadAllText(RepositoryPath("examples/" + sampleScript));
 			if (withBadRows)
 			{
-				script += File.ReadAllText(RepositoryPath("tests/PeldaZo.Tests/Fixtures/access-bad-rows.sql"));
+				script += File.ReadAllText(RepositoryPath("tests/PeldaZo.Tests/Fixtures/bad-rows.sql"));
 			}
 			using (var connection = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + file))
 			{
@@ -226,6 +226,15 @@ namespace PeldaZo.Tests
 					command.ExecuteNonQuery();
 				}
 			}
+		}
+	}
+
+	public class AccessImportTests : ImportSourceTests
+	{
+		protected override IAutoTraqImportSourceDB Open(bool withBadRows)
+		{
+			string file = Path.Combine(Path.GetTempPath(), "peldazo-test-" + Guid.NewGuid().ToString("N") + ".mdb");
+			MakeDatabase(file, "legacy-access.sql", withBadRows);
 			return new AutoTraq2AccessDB(new SourceConnectionInfo { Path = file, Password = "" }, Log);
 		}
 	}
