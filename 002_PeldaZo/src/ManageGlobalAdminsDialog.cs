@@ -284,7 +284,7 @@ namespace PeldaZo
                 // The GUID is set locally, not re-read from the database, so the loop below bolds
                 // the new user and stores it in primaryGlobalAdmin even if MarkUserPrimary has not
                 // yet been reflected by GetPrimaryGlobalAdmin.
-                primaryGlobalAdminGUID = newUser.UserID;
+                primaryGlobalAdminGUID = (Guid)newUser.UserID;
             }
 
             lstInstanceUsers.Items.Clear();
