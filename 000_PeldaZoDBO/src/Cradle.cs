@@ -72,11 +72,9 @@ namespace PeldaZo.Cradle
 	{
 		public CradleID(int cradleNumber)
 		{
-			CradleNumber = cradleNumber;
 			Guid = new Guid(cradleNumber, 0, 0, new byte[8]);
 		}
 
-		public int CradleNumber { get; private set; }
 		public Guid Guid { get; private set; }
 	}
 }

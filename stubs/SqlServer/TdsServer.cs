@@ -32,11 +32,6 @@ namespace PeldaZo.Stubs.SqlServer
 			new Thread(AcceptClients) { IsBackground = true }.Start();
 		}
 
-		public void Stop()
-		{
-			_listener.Stop();
-		}
-
 		private void AcceptClients()
 		{
 			while (true)
@@ -47,10 +42,6 @@ namespace PeldaZo.Stubs.SqlServer
 					client = _listener.AcceptTcpClient();
 				}
 				catch (SocketException)
-				{
-					return;
-				}
-				catch (ObjectDisposedException)
 				{
 					return;
 				}
