@@ -137,6 +137,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             }
                             catch (Exception x)
                             {
+                                user = null;
                                 string msg = "Error Reading User Information for UserID = " + userID+": "+x.Message;
                                 _logBuilder.AppendLine(msg);
                                 if (errorHandler == null || !errorHandler(x))
@@ -273,6 +274,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             }
                             catch (Exception x)
                             {
+                                fobInfo = null;
                                 string msg = "Error Reading Fob Information for KeyID = " + fobID+": "+x.Message;
                                 _logBuilder.AppendLine(msg);
                                 if (errorHandler == null || !errorHandler(x))
@@ -498,6 +500,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             }
                             catch (Exception x)
                             {
+                                supervisor = null;
                                 string msg = "Error Reading Supervisor Information for SupervisorID = " + supervisorID +": "+x.Message;
                                 _logBuilder.AppendLine(msg);
                                 if (errorHandler == null || !errorHandler(x))
@@ -775,6 +778,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                     }
                                     catch (Exception x)
                                     {
+                                        histFobInfo = null;
                                         string msg = "Error Reading Historical Fob Information for KeyID = " + legacyFobInfo.LegacyFobID +": "+x.Message;
                                         _logBuilder.AppendLine(msg);
                                         if (errorHandler == null || !errorHandler(x))
@@ -969,6 +973,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             }
                             catch (Exception x)
                             {
+                                lockInfo = null;
                                 string msg = "Error Reading Lock Information for Lock ID = " + legacyLockId+": "+x.Message;
                                 _logBuilder.AppendLine(msg);
                                 if (errorHandler == null || !errorHandler(x))

@@ -342,6 +342,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                 }
                 catch ( Exception exc )
                 {
+                  userInfo = null;
                   this._logBuilder.AppendLine ( "Error Reading User Information for UserID = " + userID.ToString() + ": " + exc.Message );
 
                   // A failed row is always logged. Returning true from the handler skips only that
@@ -475,6 +476,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                 }
                 catch ( Exception exc )
                 {
+                  legFob = null;
                   this._logBuilder.AppendLine ( "Error Reading Fob Information for KeyID = " + keyID.ToString() + ": " + exc.Message );
 
                   if ( errorHandler == null || !errorHandler ( exc ) )
@@ -709,6 +711,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                 }
                 catch ( Exception exc )
                 {
+                  supInfo = null;
                   this._logBuilder.AppendLine ( "Error Reading Supervisor Information for SupervisorID = " + supervisorID.ToString () + ": " + exc.Message );
 
                   if ( errorHandler == null || !errorHandler ( exc ) )
@@ -990,6 +993,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                 }
                                 catch (Exception exc)
                                 {
+                                    histFob = null;
                                     this._logBuilder.AppendLine("Error Reading Historical Fob Information for KeyID = " + legacyFobInfo.LegacyFobID.ToString() + ": " + exc.Message);
 
                                     // Break here stops reading rows but still reaches the Close
@@ -1214,6 +1218,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                         }
                         catch ( Exception exc )
                         {
+                          lockInfo = null;
                           this._logBuilder.AppendLine ( "Error Reading Lock Information for Lock ID = " + legacyLockId + ": " + exc.Message );
 
                           if ( errorHandler == null || !errorHandler ( exc ) )

@@ -153,12 +153,12 @@ namespace PeldaZo.AutoTraq.Import.DBO
 		#endregion
 		#region Methods
 		/// <summary>
-		/// The route fob is compared by reference and the zone fob with Equals; ZoneFob must not be
-		/// null here or Equals throws.
+		/// The route fob is compared by reference and the zone fob with Equals; either zone fob may
+		/// be null.
 		/// </summary>
 		internal void UpdateInformation(IFobInfo routeFob, IFobInfo zoneFob)
 		{
-			if ((RouteFob != routeFob) || (!ZoneFob.Equals(zoneFob)))
+			if ((RouteFob != routeFob) || (!Equals(ZoneFob, zoneFob)))
 			{
 				SetFobs(routeFob, zoneFob);
 			}

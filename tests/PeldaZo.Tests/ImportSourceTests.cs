@@ -206,6 +206,20 @@ namespace PeldaZo.Tests
 			Assert.Contains("UserID = 4", Log.ToString());
 		}
 
+		[Fact]
+		public void ARowThatFailsPartWayIsSkippedWhole()
+		{
+			var source = Open(true);
+			var categories = source.EnumerateKeyCategories(null).ToDictionary(c => (int)c.CategoryID);
+			var supervisors = source.EnumerateSupervisors(null, null).ToDictionary(s => (int)s.UserID);
+			var routeKey = source.EnumerateKeys(null, null, null, null).First(k => k.LegacyFobID == RouteKeyID);
+
+			Assert.Equal(new[] { RouteKeyID, ZoneKeyID }, source.EnumerateKeys(null, null, null, x => true).Select(k => k.LegacyFobID));
+			Assert.Equal(new[] { 12, 11 }, source.EnumerateKeyHistory(routeKey, null, null, null, x => true).Select(h => h.FobSettings.Route));
+			Assert.Equal(new[] { 1, 2 }, source.EnumerateSupervisors(id => categories[id], x => true).Select(s => (int)s.UserID));
+			Assert.Equal(new[] { 102, 16777317 }, source.EnumerateLocks(id => supervisors[id], x => true).Select(l => l.LockID).OrderBy(id => id));
+		}
+
 		/// <summary>
 		/// Makes a SQLite file from a sample script in examples/, with the fixture's bad rows when
 		/// asked.
