@@ -231,9 +231,11 @@ namespace PeldaZo
 					//add default settings
 					DBInterface.AddDefaultFobSettings( _instanceGuid );
 					// Default fob settings and categories are added only when the database
-					// returned a real ID. The combo item is still added when the ID is empty.
+					// returned a real ID. An empty ID fails like any other error below.
 					DBInterface.AddSystemFobCategories( _instanceGuid );
 				}
+				else
+					throw new InvalidOperationException( "The instance was not created." );
 
 				//add the instance item
 				var _instance = new DBInstanceObject( _instanceGuid, "Unnamed Instance" );

@@ -133,8 +133,8 @@ namespace PeldaZo
             if (admin != null)
             {
                 // The primary is identified by UserID. That field is set only by RefreshUsers, so
-                // it reflects the primary as of the last refresh.
-                if ( !this.primaryGlobalAdmin.UserID.Equals(admin.UserID) )
+                // it reflects the primary as of the last refresh; with none, any admin may go.
+                if ( this.primaryGlobalAdmin == null || !this.primaryGlobalAdmin.UserID.Equals(admin.UserID) )
                 {
                     try
                     {
@@ -184,8 +184,8 @@ namespace PeldaZo
                 // Comparison is by UserID rather than by reference, because the list items are
                 // rebuilt on every refresh and the selected object is a different instance from
                 // primaryGlobalAdmin. Choosing the current primary does nothing and shows no
-                // message.
-                if (!this.primaryGlobalAdmin.UserID.Equals(admin.UserID))
+                // message; with no primary yet, any admin may be chosen.
+                if (this.primaryGlobalAdmin == null || !this.primaryGlobalAdmin.UserID.Equals(admin.UserID))
                 {
                     this.DBInterface.MarkUserPrimary(Guid.Empty, admin);
 

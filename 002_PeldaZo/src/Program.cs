@@ -27,6 +27,7 @@ namespace PeldaZo
             {
                 RegistryKey NetKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full");
                 int Installed = Convert.ToInt32(NetKey.GetValue("Install"));
+                NetKey.Close();
                 if(Installed != 1)
                 {
                     throw new Exception(".NET 4.0 Full Profile Not Found");

@@ -21,6 +21,7 @@ namespace PeldaZo
                 byte[] salt = new byte[32];
                 RandomNumberGenerator rngProvider = RandomNumberGenerator.Create();
                 rngProvider.GetBytes(salt);
+                rngProvider.Dispose();
 
                 int iterations = 500 + rand.Next(1, 10) * 500;
                 authOptions = new AuthOptions(username, iterations, "SHA256", salt, requiresPasswordChange);
@@ -117,6 +118,7 @@ namespace PeldaZo
 
                 ++cc;
             }
+            hashSource.Dispose();
 
             return currentHash;
         }

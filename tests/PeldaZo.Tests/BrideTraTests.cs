@@ -3,12 +3,15 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security;
+using System.Windows.Forms;
 using PeldaZo.AutoTraq.DBO;
 using PeldaZo.DBO.Users;
 using Xunit;
 
 namespace PeldaZo.Tests
 {
+	// Windows Forms under Mono takes one window at a time: the classes that open them share a collection.
+	[Collection("Windows")]
 	public class BrideTraTests
 	{
 		private static SecureString Secure(string text)
@@ -97,6 +100,45 @@ namespace PeldaZo.Tests
 
 			db.RecordUserHistory(instance, other, false, false, false, "PROMOTED TO PRIMARY LOCAL ADMIN");
 			Assert.Equal(1, db.ExecuteScript("UPDATE UserHistory SET Deleted = Deleted WHERE Description = 'PROMOTED TO PRIMARY LOCAL ADMIN'"));
+		}
+
+		[Fact]
+		public void GlobalAdminsWithNoPrimaryCanBeDeletedOrMadePrimaryInTheDialog()
+		{
+			var db = NewAutoTraq3Database();
+			var gail = db.CreateUser(Guid.Empty, UserType.GlobalAdmin, "Gail", "Global", "gail@example.com", "gail", new byte[] { 9 }, Options());
+			var hal = db.CreateUser(Guid.Empty, UserType.GlobalAdmin, "Hal", "Other", "hal@example.com", "hal", new byte[] { 9 }, Options());
+			Environment.SetEnvironmentVariable("DNQ_MAIL_OUTBOX", Path.Combine(Path.GetTempPath(), "peldazo-test-mail"));
+
+			using (var dialog = new ManageGlobalAdminsDialog { DBInterface = db })
+			{
+				dialog.Show();
+				Invoke(dialog, "btnDeleteAdministrator_Click", "Gail Global");
+				Invoke(dialog, "btnMakePrimary_Click", "Hal Other");
+			}
+
+			Assert.True(db.UserFactory.IsUserDeleted(db.GetUser(Guid.Empty, (Guid)gail.UserID)));
+			Assert.Equal(hal.UserID, db.GetPrimaryGlobalAdmin());
+		}
+
+		/// <summary>
+		/// Runs a handler of the dialog with the named user selected, closing each message box it
+		/// shows.
+		/// </summary>
+		private static void Invoke(Form dialog, string handler, string selectedName = null)
+		{
+			const BindingFlags members = BindingFlags.NonPublic | BindingFlags.Instance;
+			var list = (ListView)dialog.GetType().GetField("lstInstanceUsers", members).GetValue(dialog);
+			foreach (ListViewItem item in list.Items)
+			{
+				item.Selected = item.Text == selectedName;
+			}
+			using (var timer = new Timer { Interval = 100 })
+			{
+				timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+				timer.Start();
+				dialog.GetType().GetMethod(handler, members).Invoke(dialog, new object[] { dialog, EventArgs.Empty });
+			}
 		}
 
 		[Fact]

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace PeldaZo.Tests
 {
+	[Collection("Windows")]
 	public class ScriptVariablesTests
 	{
 		[Fact]
@@ -35,6 +36,13 @@ namespace PeldaZo.Tests
 			Assert.Equal(new[] { first, second }, variables.Enumerate(0));
 			Assert.Same(third, variables.Get(1, 0));
 			Assert.Throws<ArgumentException>(() => variables.Add(1, 99, new ScriptVar("other")));
+
+			// Cleared, it starts over as new: no rows, and a prompt set first is kept.
+			variables.Clear();
+			Assert.Equal(0, variables.RowCount);
+			variables.SetPrompt(0, "Again");
+			variables.Add(0, 30, first);
+			Assert.Equal("Again", variables.GetPrompt(0));
 		}
 
 		private static IEnumerable<Control> AllControls(Control parent)
@@ -46,9 +54,9 @@ namespace PeldaZo.Tests
 		public void DialogHasATypedInputForEachVariableAndReadsItBack()
 		{
 			var variables = new ScriptVariables();
-			var name = new ScriptVar("name", "Name") { Value = "" };
-			var keys = new ScriptVar("keys", "Keys") { Value = 0 };
-			var active = new ScriptVar("active", "Active") { Value = false };
+			var name = new ScriptVar("name", "Name") { Value = "Depot" };
+			var keys = new ScriptVar("keys", "Keys") { Value = 250 };
+			var active = new ScriptVar("active", "Active") { Value = true };
 			variables.Add(0, 10, name);
 			variables.Add(0, 10, keys);
 			variables.Add(0, 10, active);
@@ -61,19 +69,25 @@ namespace PeldaZo.Tests
 				var nameBoxes = inputs.Where(c => c.Name == "name").Cast<TextBox>().ToList();
 				var keysBox = (NumericUpDown)inputs.Single(c => c.Name == "keys");
 				var activeBox = (CheckBox)inputs.Single(c => c.Name == "active");
+				// Each input starts at its variable's value.
+				Assert.Equal(new object[] { "Depot", 250m, true }, new[] { dialog.GetValue(10, "name"), dialog.GetValue(10, "keys"), dialog.GetValue(10, "active") });
 
 				nameBoxes[0].Text = "North";
 				nameBoxes[1].Text = "South";
 				keysBox.Value = 12;
-				activeBox.Checked = true;
+				activeBox.Checked = false;
 
 				Assert.Equal("North", dialog.GetValue(10, "name"));
 				Assert.Equal("South", dialog.GetValue(20, "name"));
 				Assert.Equal(12m, dialog.GetValue(10, "keys"));
-				Assert.Equal(true, dialog.GetValue(10, "active"));
-				Assert.Equal(new object[] { "North", 12m, true }, new[] { name.Value, keys.Value, active.Value });
+				Assert.Equal(false, dialog.GetValue(10, "active"));
+				Assert.Equal(new object[] { "North", 12m, false }, new[] { name.Value, keys.Value, active.Value });
 				Assert.Null(dialog.GetValue(10, "missing"));
 				Assert.Null(dialog.GetValue(20, "keys"));
+			}
+			using (var empty = new MultiVariableInputDialog(new ScriptVariables()))
+			{
+				Assert.DoesNotContain(AllControls(empty), c => c.Tag is ScriptVar);
 			}
 		}
 	}

@@ -44,18 +44,23 @@ namespace PeldaZo.InteractiveScript
 						{
 							control = new TextBox();
 							control.Width = 130;
+							control.Text = (string)variable.Value;
 							control.TextChanged += new EventHandler(inputControl_TextChanged);
 						}
 						else if (variable.Value is int)
 						{
 							control = new NumericUpDown();
 							control.Width = 80;
+							(control as NumericUpDown).Minimum = Math.Min(0, (int)variable.Value);
+							(control as NumericUpDown).Maximum = Math.Max(100, (int)variable.Value);
+							(control as NumericUpDown).Value = (int)variable.Value;
 							(control as NumericUpDown).ValueChanged += new EventHandler(inputControl_ValueChanged);
 						}
 						else if (variable.Value is bool)
 						{
 							control = new CheckBox();
 							(control as CheckBox).AutoSize = true;
+							(control as CheckBox).Checked = (bool)variable.Value;
 							(control as CheckBox).CheckedChanged += new EventHandler(inputControl_CheckedChanged);
 						}
 

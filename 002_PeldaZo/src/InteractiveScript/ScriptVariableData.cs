@@ -36,7 +36,7 @@ namespace PeldaZo.InteractiveScript
 
 		public override string ToString()
 		{
-			return this.Name + ":" + this.Value.ToString();
+			return this.Name + ":" + this.Value;
 		}
 	}
 
@@ -53,8 +53,7 @@ namespace PeldaZo.InteractiveScript
 
 		public void Clear()
 		{
-			if (variables != null)
-				variables.Clear();
+			variables = null;
 			FirstVariable = null;
 			FirstRowID = -1;
 			FirstPrompt = null;
@@ -68,7 +67,8 @@ namespace PeldaZo.InteractiveScript
 		}
 
 		/// <summary>
-		/// Reports 1 while no list exists, even when nothing has been added.
+		/// Reports 1 while no list exists and the first variable is held, 0 when nothing has been
+		/// added.
 		/// </summary>
 		public int RowCount
 		{
@@ -77,7 +77,7 @@ namespace PeldaZo.InteractiveScript
 				if (variables != null)
 					return variables.Count;
 				else
-					return 1;
+					return (FirstVariable != null) ? 1 : 0;
 			}
 		}
 
