@@ -125,7 +125,7 @@ namespace PeldaZo.Tests
 		/// Runs a handler of the dialog with the named user selected, closing each message box it
 		/// shows.
 		/// </summary>
-		private static void Invoke(Form dialog, string handler, string selectedName = null)
+		private static void Invoke(Form dialog, string handler, string selectedName)
 		{
 			const BindingFlags members = BindingFlags.NonPublic | BindingFlags.Instance;
 			var list = (ListView)dialog.GetType().GetField("lstInstanceUsers", members).GetValue(dialog);
