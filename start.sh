@@ -9,7 +9,7 @@ PORT=${BRIDETRA_SQL_PORT:-14330}
 LOGIN=sa
 PASSWORD='BrideTra#1'
 
-if [ ! -f 002_PeldaZo/bin/Debug/net48/BrideTra.exe ] || [ ! -f stubs/SqlServer/bin/Debug/net48/SqlServerStandIn.exe ]; then
+if [ ! -f PeldaZo/bin/Debug/net48/BrideTra.exe ] || [ ! -f stubs/SqlServer/bin/Debug/net48/SqlServerStandIn.exe ]; then
   dotnet build PeldaZo.sln -nologo -v q
 fi
 
@@ -22,4 +22,4 @@ trap 'kill $server 2>/dev/null' EXIT
 sleep 1
 echo "In BrideTra: server 127.0.0.1,$PORT, SQL Server Authentication, user $LOGIN, password $PASSWORD"
 
-mono 002_PeldaZo/bin/Debug/net48/BrideTra.exe
+mono PeldaZo/bin/Debug/net48/BrideTra.exe

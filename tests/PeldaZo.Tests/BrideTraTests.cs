@@ -39,7 +39,7 @@ namespace PeldaZo.Tests
 				Password = Secure(StandInServer.Password)
 			};
 			var db = new DBInterface(auth, database);
-			var script = new BrideTraScript(File.ReadAllText(ImportSourceTests.RepositoryPath("002_PeldaZo/src/Scripts/AutoTraq3.sql")));
+			var script = new BrideTraScript(File.ReadAllText(ImportSourceTests.RepositoryPath("PeldaZo/src/Scripts/AutoTraq3.sql")));
 			for (int i = 0; i < script.QueryCount; i++)
 			{
 				db.ExecuteScript(script[i]);
