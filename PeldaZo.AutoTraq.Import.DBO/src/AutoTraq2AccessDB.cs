@@ -932,7 +932,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                 string state = (dr["State"] is DBNull) ? null : (string)dr["State"];
                                 string loc = (dr["Location"] is DBNull) ? null : (string)dr["Location"];
 
-                                IPhysicalAddress matlAddressable = new BasicPhysicalAddress(address, city, state, "");
+                                IPhysicalAddress lockAddress = new BasicPhysicalAddress(address, city, state, "");
 
                                 // This uses the DateTime base, whose conversion takes the local
                                 // offset that applies at the resulting date. The other readers use
@@ -966,7 +966,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                         }
                                         customerNumber = null;
                                     }
-                                    lockInfo.UpdateInformation(assetNumber, customerNumber, user, salesRoute, zoneRoute, loc, matlAddressable);
+                                    lockInfo.UpdateInformation(assetNumber, customerNumber, user, salesRoute, zoneRoute, loc, lockAddress);
 
                                 }
 
@@ -1024,18 +1024,18 @@ namespace PeldaZo.AutoTraq.Import.DBO
                         while (dr.Read())
                         {
                             IStationInfo stationInfo = null;
-                            string cl = "";
+                            string cradleLabel = "";
                             try
                             {
                                 // The label is read first so that the log line can name the
                                 // station even if a later column fails.
-                                cl = (string)dr["CradleLabel"];
+                                cradleLabel = (string)dr["CradleLabel"];
                                 StationInfoBuilder builder = new StationInfoBuilder();
                                 // The station ID Guid is derived from the numeric cradle ID, so
                                 // the same cradle always maps to the same station ID.
                                 CradleID cradleID = new CradleID(Convert.ToInt32(dr["CradleID"]));
                                 builder.SetStationID(cradleID.Guid);
-                                builder.SetCradleLabel(cl);
+                                builder.SetCradleLabel(cradleLabel);
                                 builder.SetSoftwareLabel((string)dr["SoftLabel"]);
                                 builder.SetMachineID((string)dr["MachineID"]);
                                 builder.SetStationName((string)dr["StationName"]);
@@ -1053,7 +1053,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             }
                             catch (Exception x)
                             {
-                                _logBuilder.AppendLine("Error Reading Station Information for CradleLabel = " + cl+": "+x.Message);
+                                _logBuilder.AppendLine("Error Reading Station Information for CradleLabel = " + cradleLabel+": "+x.Message);
                                 if (errorHandler == null || !errorHandler(x))
                                 {
                                     break;

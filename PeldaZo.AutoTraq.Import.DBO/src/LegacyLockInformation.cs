@@ -167,7 +167,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
 		/// Returns true when any field differs. Strings are stored as given, so a null argument
 		/// makes the tag or name null, unlike the empty-string defaults.
 		/// </summary>
-		internal bool UpdateInformation(string assetTag, string customerTag, IUser assigedUser, int salesNumber, int zoneNumber, string locationName, IPhysicalAddress address)
+		internal bool UpdateInformation(string assetTag, string customerTag, IUser assignedUser, int salesNumber, int zoneNumber, string locationName, IPhysicalAddress address)
 		{
 			bool changed = false;
 
@@ -181,10 +181,10 @@ namespace PeldaZo.AutoTraq.Import.DBO
 				changed = true;
 				_customerTag = customerTag;
 			}
-			if (AssignedUser != assigedUser)
+			if (AssignedUser != assignedUser)
 			{
 				changed = true;
-				AssignedUser = assigedUser;
+				AssignedUser = assignedUser;
 			}
 			if (_salesRouteNumber != salesNumber)
 			{
@@ -216,7 +216,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
 		/// Same as the other overload, plus replacing both fobs when either one differs by
 		/// reference.
 		/// </summary>
-		internal bool UpdateInformation(IFobInfo routeFob, IFobInfo zoneFob, string assetTag, string customerTag, IUser assigedUser,
+		internal bool UpdateInformation(IFobInfo routeFob, IFobInfo zoneFob, string assetTag, string customerTag, IUser assignedUser,
 			int salesNumber, int zoneNumber, string locationName, IPhysicalAddress address)
 		{
 			bool changed = false;
@@ -236,10 +236,10 @@ namespace PeldaZo.AutoTraq.Import.DBO
 				changed = true;
 				_customerTag = customerTag;
 			}
-			if (AssignedUser != assigedUser)
+			if (AssignedUser != assignedUser)
 			{
 				changed = true;
-				AssignedUser = assigedUser;
+				AssignedUser = assignedUser;
 			}
 			if (_salesRouteNumber != salesNumber)
 			{

@@ -5,12 +5,12 @@ using System.Text.RegularExpressions;
 
 namespace PeldaZo{
    public class BrideTraScript{
-      private static readonly Regex goSpliRex = new Regex(@"^\s*GO\s*$", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled);
+      private static readonly Regex goSplitRex = new Regex(@"^\s*GO\s*$", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled);
       public List<string> _queries;
 
       public BrideTraScript(String scriptText){
          _queries = new List<string>();
-         string[] queries = goSpliRex.Split(scriptText);
+         string[] queries = goSplitRex.Split(scriptText);
          string tempScript;
          foreach (string q in queries){
             tempScript = this.CheckScript(q);

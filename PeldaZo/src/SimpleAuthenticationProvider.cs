@@ -61,15 +61,15 @@ namespace PeldaZo
             try
             {
                 unmanagedString = System.Runtime.InteropServices.Marshal.SecureStringToGlobalAllocUnicode(password);
-                char[] numOneChar = new char[1] { (char)0 };
+                char[] oneChar = new char[1] { (char)0 };
                 byte[] charBuffer = new byte[2];
                 int cnt = 0;
                 for (int i = 0; i < password.Length; i++)
                 {
                     charBuffer[0] = System.Runtime.InteropServices.Marshal.ReadByte(unmanagedString, i * 2);
                     charBuffer[1] = System.Runtime.InteropServices.Marshal.ReadByte(unmanagedString, i * 2 + 1);
-                    numOneChar[0] = BitConverter.ToChar(charBuffer, 0);
-                    byte[] tempChar = System.Text.Encoding.UTF8.GetBytes(numOneChar);
+                    oneChar[0] = BitConverter.ToChar(charBuffer, 0);
+                    byte[] tempChar = System.Text.Encoding.UTF8.GetBytes(oneChar);
                     for (int j = 0; j < tempChar.Length; j++)
                     {
                         startUni[cnt++] = tempChar[j];

@@ -122,7 +122,7 @@ namespace PeldaZo.InteractiveScript
 				}
 			}
 
-			this.Load += new EventHandler(MuliVariableInputDialog_Load);
+			this.Load += new EventHandler(MultiVariableInputDialog_Load);
 		}
 
 		private void inputControl_CheckedChanged(object sender, EventArgs e)
@@ -148,7 +148,7 @@ namespace PeldaZo.InteractiveScript
 				prop.Value = (sender as Control).Text;
 		}
 
-		private void MuliVariableInputDialog_Load(object sender, EventArgs e)
+		private void MultiVariableInputDialog_Load(object sender, EventArgs e)
 		{
 		}
 
