@@ -66,7 +66,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
                     using (OleDbDataReader dr = cmd.ExecuteReader())
                     {
-                        DateTime dtBase = new DateTime(2000, 1, 1, 0, 0, 0);
                         while (dr.Read())
                         {
                             short userID = -1;
@@ -138,8 +137,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             catch (Exception x)
                             {
                                 user = null;
-                                string msg = "Error Reading User Information for UserID = " + userID+": "+x.Message;
-                                _logBuilder.AppendLine(msg);
+                                _logBuilder.AppendLine("Error Reading User Information for UserID = " + userID+": "+x.Message);
                                 if (errorHandler == null || !errorHandler(x))
                                 {
                                     break;
@@ -176,7 +174,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
                     using (OleDbDataReader dr = cmd.ExecuteReader())
                     {
-                        DateTime dtBase = new DateTime(2000, 1, 1, 0, 0, 0);
                         LegacyFobFactory fobFactory = LegacyFobFactory.Instance;
                         AutoTraqFobSettingsFactory atFobSettingsFactory = DefaultAutoTraqFobSettingsFactory.Instance;
 
@@ -275,8 +272,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             catch (Exception x)
                             {
                                 fobInfo = null;
-                                string msg = "Error Reading Fob Information for KeyID = " + fobID+": "+x.Message;
-                                _logBuilder.AppendLine(msg);
+                                _logBuilder.AppendLine("Error Reading Fob Information for KeyID = " + fobID+": "+x.Message);
                                 if (errorHandler == null || !errorHandler(x))
                                 {
                                     break;
@@ -352,7 +348,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
                     using (OleDbDataReader dr = cmd.ExecuteReader())
                     {
-                        DateTime dtBase = new DateTime(2000, 1, 1, 0, 0, 0);
                         while (dr.Read())
                         {
                             
@@ -371,7 +366,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                 // deleted gets MinValue. The flag argument is true only for
                                 // category IDs above 4, so IDs 1 to 4 pass false.
                                 keyCategory = new LegacyFobCategoryInformation(
-                                    (IComparable)keyCategoryID,
+                                    keyCategoryID,
                                     name,
                                     description,
                                     deleted ? DateTimeOffset.Now : DateTimeOffset.MinValue, 
@@ -380,8 +375,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             }
                             catch (Exception x)
                             {
-                                string msg = "Error Reading Key Category Information for KeyCategoryID = " + keyCategoryID +": "+x.Message;
-                                _logBuilder.AppendLine(msg);
+                                _logBuilder.AppendLine("Error Reading Key Category Information for KeyCategoryID = " + keyCategoryID +": "+x.Message);
                                 if (errorHandler == null || !errorHandler(x))
                                 {
                                     break;
@@ -428,7 +422,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
                     using (OleDbDataReader dr = cmd.ExecuteReader())
                     {
-                        DateTime dtBase = new DateTime(2000, 1, 1, 0, 0, 0);
                         while (dr.Read())
                         {
                             short supervisorID = -1;
@@ -501,8 +494,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             catch (Exception x)
                             {
                                 supervisor = null;
-                                string msg = "Error Reading Supervisor Information for SupervisorID = " + supervisorID +": "+x.Message;
-                                _logBuilder.AppendLine(msg);
+                                _logBuilder.AppendLine("Error Reading Supervisor Information for SupervisorID = " + supervisorID +": "+x.Message);
                                 if (errorHandler == null || !errorHandler(x))
                                 {
                                     break;
@@ -554,8 +546,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
                     // Prepare here has no parameters to bind and only readies the fixed query.
                     cmd.Prepare();
                 
-                    DateTime dtBase = new DateTime(2000, 1, 1, 0, 0, 0);
-                    LegacyFobFactory fobFactory = LegacyFobFactory.Instance;
                     AutoTraqFobSettingsFactory atFobSettingsFactory = DefaultAutoTraqFobSettingsFactory.Instance;
 
                     using (OleDbDataReader dr = cmd.ExecuteReader())
@@ -643,8 +633,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             }
                             catch (Exception x)
                             {
-                                string msg = "Error Reading Historical Fob Information for KeyID = " + fobID +": "+x.Message;
-                                _logBuilder.AppendLine(msg);
+                                _logBuilder.AppendLine("Error Reading Historical Fob Information for KeyID = " + fobID +": "+x.Message);
                                 if (errorHandler == null || !errorHandler(x))
                                 {
                                     break;
@@ -712,8 +701,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
                         // this value when ExecuteReader runs.
                         cmd.Parameters[0].Value = legacyFobInfo.LegacyFobID;
                 
-                        DateTime dtBase = new DateTime(2000, 1, 1, 0, 0, 0);
-                        LegacyFobFactory fobFactory = LegacyFobFactory.Instance;
                         AutoTraqFobSettingsFactory atFobSettingsFactory = DefaultAutoTraqFobSettingsFactory.Instance;
 
                         try
@@ -779,8 +766,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                     catch (Exception x)
                                     {
                                         histFobInfo = null;
-                                        string msg = "Error Reading Historical Fob Information for KeyID = " + legacyFobInfo.LegacyFobID +": "+x.Message;
-                                        _logBuilder.AppendLine(msg);
+                                        _logBuilder.AppendLine("Error Reading Historical Fob Information for KeyID = " + legacyFobInfo.LegacyFobID +": "+x.Message);
                                         if (errorHandler == null || !errorHandler(x))
                                         {
                                             // This break leaves the row loop, not the retry loop.
@@ -883,7 +869,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                         {
                                             byte[] bytes = BitConverter.GetBytes(temp);
                                             byte b = bytes[4];
-                                            IFobType fobType = PeldaZo.Fobs.DBO.DefaultFobTypeFactory.Instance.FobTypeFrom((int)b);
+                                            IFobType fobType = PeldaZo.Fobs.DBO.DefaultFobTypeFactory.Instance.FobTypeFrom(b);
                                             inFobInfo = fobFactory.FobInfoFromBytes(bytes, fobType);
                                         }
                                         else
@@ -908,7 +894,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                         {
                                             byte[] bytes = BitConverter.GetBytes(temp);
                                             byte b = bytes[4];
-                                            IFobType fobType = PeldaZo.Fobs.DBO.DefaultFobTypeFactory.Instance.FobTypeFrom((int)b);
+                                            IFobType fobType = PeldaZo.Fobs.DBO.DefaultFobTypeFactory.Instance.FobTypeFrom(b);
                                             outFobInfo = fobFactory.FobInfoFromBytes(bytes, fobType);
                                         }
                                         else
@@ -937,9 +923,9 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                 // This uses the DateTime base, whose conversion takes the local
                                 // offset that applies at the resulting date. The other readers use
                                 // the offset in effect now.
-                                DateTimeOffset dateInService = (DateTimeOffset)dtBase.AddSeconds(Convert.ToInt32(dr["DateInService"]));
+                                DateTimeOffset dateInService = dtBase.AddSeconds(Convert.ToInt32(dr["DateInService"]));
 
-                                bool deleted = Convert.ToInt32(dr["Deleted"]) > 0 ? true : false;
+                                bool deleted = Convert.ToInt32(dr["Deleted"]) > 0;
                                 // Deleted locks produce no object and are silently skipped from
                                 // the enumeration.
                                 if (!deleted)
@@ -974,8 +960,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                             catch (Exception x)
                             {
                                 lockInfo = null;
-                                string msg = "Error Reading Lock Information for Lock ID = " + legacyLockId+": "+x.Message;
-                                _logBuilder.AppendLine(msg);
+                                _logBuilder.AppendLine("Error Reading Lock Information for Lock ID = " + legacyLockId+": "+x.Message);
                                 if (errorHandler == null || !errorHandler(x))
                                 {
                                     break;
@@ -1020,7 +1005,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
                     using (OleDbDataReader dr = cmd.ExecuteReader())
                     {
-                        DateTime dtBase = new DateTime(2000, 1, 1, 0, 0, 0);
                         while (dr.Read())
                         {
                             IStationInfo stationInfo = null;
@@ -1044,8 +1028,8 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                 DateTimeOffset disableDate = (new DateTimeOffset(2000, 1, 1, 0, 0, 0, DateTimeOffset.Now.Offset)).AddSeconds(Convert.ToInt32(dr["DisableDate"]));
                                 builder.SetDisableDate(disableDate);
                                 // Any nonzero value in Unattended or AutoPrint means true.
-                                builder.SetExecuteUnattended(Convert.ToInt32(dr["Unattended"]) == 0 ? false : true);
-                                builder.SetAutoPrint(Convert.ToInt32(dr["AutoPrint"]) == 0 ? false : true);
+                                builder.SetExecuteUnattended(Convert.ToInt32(dr["Unattended"]) != 0);
+                                builder.SetAutoPrint(Convert.ToInt32(dr["AutoPrint"]) != 0);
                                 // The legacy TimeOffset column is not used. Every station takes
                                 // the time zone of the machine running the import.
                                 builder.SetTimezone(TimeZoneInfo.Local);

@@ -81,8 +81,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
         {
             try
             {
-                Version v = new Version ( m.Value );
-                return v;
+                return new Version ( m.Value );
             }
             catch
             {}
@@ -153,8 +152,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                     {
                         while ( dr.Read () )
                         {
-                            String db = (String)dr[0];
-                            databaseNames.Add ( db );
+                            databaseNames.Add ( (String)dr[0] );
                         }
                     }
                 }
@@ -282,7 +280,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
             using ( SqlDataReader dr = sqlCmd.ExecuteReader () )
             {
-              DateTime dtBase = new DateTime ( 2000, 1, 1, 0, 0, 0 );
               while ( dr.Read () )
               {
                 short userID = -1;
@@ -385,10 +382,8 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
             using ( SqlDataReader dr = sqlCmd.ExecuteReader () )
             {
-              DateTime dtBase = new DateTime ( 2000, 1, 1, 0, 0, 0 );
-
-              LegacyFobFactory factory = (LegacyFobFactory)LegacyFobFactory.Instance;
-              AutoTraqFobSettingsFactory fobSettingsFactory = (AutoTraqFobSettingsFactory)DefaultAutoTraqFobSettingsFactory.Instance;
+              LegacyFobFactory factory = LegacyFobFactory.Instance;
+              AutoTraqFobSettingsFactory fobSettingsFactory = DefaultAutoTraqFobSettingsFactory.Instance;
 
               while ( dr.Read () )
               {
@@ -425,7 +420,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
                   // 00:08:20 at the local offset.
                   int iLastChanged = Math.Max(Convert.ToInt32(dr["LastChanged"]), iLastRefreshed);
                   DateTimeOffset dtLastChanged = new DateTimeOffset(2000, 1, 1, 0, 0, 0, DateTimeOffset.Now.Offset).AddSeconds ( iLastChanged );
-                  DateTimeOffset dtLastChanged2 = dtLastChanged;
 
                   IUser user = null;
                   if (mapUsers != null)
@@ -436,7 +430,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                     supervisor = mapSupervisor ( Convert.ToInt32(dr["SupervisorID"]) );
 
                   FobConstraintsModeFactory constraintsFact =
-                                                (FobConstraintsModeFactory)DefaultFobConstraintsModeFactory.Instance;
+                                                DefaultFobConstraintsModeFactory.Instance;
                   IFobConstraintsMode constraintsMode = constraintsFact.TotalAccesses;
                   int accessesTotal = Convert.ToInt32(dr["AccessesTotal"]);
                   // An AccessesTotal of exactly 399 selects the VendorsPerDay mode; every other
@@ -452,7 +446,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                   IAutoTraqFobSettings fobSettings = fobSettingsFactory.CreateFobSettings (
                                                       Guid.NewGuid (),
                                                       legFob,
-                                                      dtLastChanged2,
+                                                      dtLastChanged,
                                                       user,
                                                       supervisor,
                                                       Convert.ToInt32(dr["Route"]),
@@ -569,7 +563,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
             using ( SqlDataReader dr = sqlCmd.ExecuteReader () )
             {
-              DateTime dtBase = new DateTime ( 2000, 1, 1, 0, 0, 0 );
               while ( dr.Read () )
               {
                 LegacyFobCategoryInformation keyCategory = null;
@@ -653,7 +646,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
             using ( SqlDataReader dr = sqlCmd.ExecuteReader () )
             {
-              DateTime dtBase = new DateTime ( 2000, 1, 1, 0, 0, 0 );
               while ( dr.Read () )
               {
                 short supervisorID = -1;
@@ -779,9 +771,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
                     sqlCmd.Prepare();
 
-                    DateTime dtBase = new DateTime(2000, 1, 1, 0, 0, 0);
-                    LegacyFobFactory factory = (LegacyFobFactory)LegacyFobFactory.Instance;
-                    AutoTraqFobSettingsFactory fobSettingsFactory = (AutoTraqFobSettingsFactory)DefaultAutoTraqFobSettingsFactory.Instance;
+                    AutoTraqFobSettingsFactory fobSettingsFactory = DefaultAutoTraqFobSettingsFactory.Instance;
 
                     using (SqlDataReader dr = sqlCmd.ExecuteReader())
                     {
@@ -820,7 +810,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                     supervisor = mapSupervisor(Convert.ToInt32(dr["SupervisorID"]));
 
                                 FobConstraintsModeFactory constraintsFact =
-                                                              (FobConstraintsModeFactory)DefaultFobConstraintsModeFactory.Instance;
+                                                              DefaultFobConstraintsModeFactory.Instance;
                                 IFobConstraintsMode constraintsMode = constraintsFact.TotalAccesses;
                                 int accessesTotal = Convert.ToInt32(dr["AccessesTotal"]);
                                 if (accessesTotal == 399)
@@ -925,9 +915,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                         // The KeyID parameter is typed BigInt to match the long LegacyFobID.
                         sqlCmd.Parameters[0].Value = legacyFobInfo.LegacyFobID;
 
-                        DateTime dtBase = new DateTime(2000, 1, 1, 0, 0, 0);
-                        LegacyFobFactory factory = (LegacyFobFactory)LegacyFobFactory.Instance;
-                        AutoTraqFobSettingsFactory fobSettingsFactory = (AutoTraqFobSettingsFactory)DefaultAutoTraqFobSettingsFactory.Instance;
+                        AutoTraqFobSettingsFactory fobSettingsFactory = DefaultAutoTraqFobSettingsFactory.Instance;
 
                         SqlDataReader dr = null;
 
@@ -954,7 +942,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                                         supervisor = mapSupervisor(Convert.ToInt32(dr["SupervisorID"]));
 
                                     FobConstraintsModeFactory constraintsFact =
-                                                                  (FobConstraintsModeFactory)DefaultFobConstraintsModeFactory.Instance;
+                                                                  DefaultFobConstraintsModeFactory.Instance;
                                     IFobConstraintsMode constraintsMode = constraintsFact.TotalAccesses;
                                     int accessesTotal = Convert.ToInt32(dr["AccessesTotal"]);
                                     if (accessesTotal == 399)
@@ -1088,7 +1076,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
                     {
                       DateTime dtBase = new DateTime ( 2000, 1, 1, 0, 0, 0 );
 
-                      LegacyFobFactory factory = (LegacyFobFactory)LegacyFobFactory.Instance;
+                      LegacyFobFactory factory = LegacyFobFactory.Instance;
 
                       while ( dr.Read () )
                       {
@@ -1271,7 +1259,6 @@ namespace PeldaZo.AutoTraq.Import.DBO
 
             using ( SqlDataReader dr = sqlCmd.ExecuteReader () )
             {
-              DateTime dtBase = new DateTime ( 2000, 1, 1, 0, 0, 0 );
               while ( dr.Read () )
               {
                 IStationInfo stationInfo = null;

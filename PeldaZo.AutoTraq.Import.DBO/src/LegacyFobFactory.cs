@@ -32,8 +32,7 @@ namespace PeldaZo.AutoTraq.Import.DBO
 				// Runs before the object is created, so the distributor, type, code and index
 				// combination is known to the factory before the key exists.
 				GenerateUniqueKey(distributor, fobtype, keycode, keyindex);
-				var newFobInfo = new LegacyFobInformation(distributor, fobtype, keycode, keyindex, this);
-				return newFobInfo;
+				return new LegacyFobInformation(distributor, fobtype, keycode, keyindex, this);
 			}
 
 			return base.CreateFobInfo(distributor, fobtype, keycode, keyindex);

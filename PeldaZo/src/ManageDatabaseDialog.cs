@@ -146,7 +146,7 @@ namespace PeldaZo
 					// Rename stays disabled until the text differs from the stored name. The
 					// compare is case-sensitive, so changing only the case of a letter still
 					// counts as a rename.
-					btnSave.Enabled = ( string.Compare( txtFriendlyName.Text, SelectedInstance.InstanceName, false ) != 0 ) ? true : false;
+					btnSave.Enabled = string.Compare( txtFriendlyName.Text, SelectedInstance.InstanceName, false ) != 0;
 
 					RefreshUsers( null );
 
@@ -248,7 +248,7 @@ namespace PeldaZo
 
 				// After the handler loads the name into the text box, the text equals the stored
 				// name, so this leaves Rename disabled.
-				btnSave.Enabled = ( string.Compare( txtFriendlyName.Text, SelectedInstance.InstanceName, false ) != 0 ) ? true : false;
+				btnSave.Enabled = string.Compare( txtFriendlyName.Text, SelectedInstance.InstanceName, false ) != 0;
 
 				if ( MessageBox.Show( "A new instance was successfully created in the database!\r\n\r\nIt is recommended that you create a Local Administrator account for the new instance.\r\n\r\nWould you like to create a Local Administrator now?",
 															"Create Local Admin?", MessageBoxButtons.YesNo, MessageBoxIcon.Question ) == DialogResult.Yes )
@@ -573,7 +573,7 @@ namespace PeldaZo
 		{
 			// This also fires when the selection handler loads the name. By then SelectedInstance
 			// has already been set.
-			btnSave.Enabled = ( string.Compare( txtFriendlyName.Text, SelectedInstance.InstanceName, false ) != 0 ) ? true : false;
+			btnSave.Enabled = string.Compare( txtFriendlyName.Text, SelectedInstance.InstanceName, false ) != 0;
 		}
 
 		#endregion

@@ -343,16 +343,16 @@ namespace PeldaZo
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ManageGlobalAdminsDialog));
             this.lstInstanceUsers = new System.Windows.Forms.ListView();
-            this.colName = ((System.Windows.Forms.ColumnHeader)(new System.Windows.Forms.ColumnHeader()));
-            this.colEmail = ((System.Windows.Forms.ColumnHeader)(new System.Windows.Forms.ColumnHeader()));
-            this.btnDeleteAdministrator = ((System.Windows.Forms.Button)(new System.Windows.Forms.Button()));
-            this.btnEditAdministrator = ((System.Windows.Forms.Button)(new System.Windows.Forms.Button()));
-            this.btnNewAdministrator = ((System.Windows.Forms.Button)(new System.Windows.Forms.Button()));
-            this.label2 = ((System.Windows.Forms.Label)(new System.Windows.Forms.Label()));
-            this.label1 = ((System.Windows.Forms.Label)(new System.Windows.Forms.Label()));
-            this.lblDatabase = ((System.Windows.Forms.Label)(new System.Windows.Forms.Label()));
-            this.btnExit = ((System.Windows.Forms.Button)(new System.Windows.Forms.Button()));
-            this.btnMakePrimary = ((System.Windows.Forms.Button)(new System.Windows.Forms.Button()));
+            this.colName = new System.Windows.Forms.ColumnHeader();
+            this.colEmail = new System.Windows.Forms.ColumnHeader();
+            this.btnDeleteAdministrator = new System.Windows.Forms.Button();
+            this.btnEditAdministrator = new System.Windows.Forms.Button();
+            this.btnNewAdministrator = new System.Windows.Forms.Button();
+            this.label2 = new System.Windows.Forms.Label();
+            this.label1 = new System.Windows.Forms.Label();
+            this.lblDatabase = new System.Windows.Forms.Label();
+            this.btnExit = new System.Windows.Forms.Button();
+            this.btnMakePrimary = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // lstInstanceUsers

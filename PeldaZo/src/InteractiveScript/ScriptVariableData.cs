@@ -185,8 +185,7 @@ namespace PeldaZo.InteractiveScript
 			{
 				if (rowIndex >= 0 && variables.Count > rowIndex)
 				{
-					VariablesList list = variables[rowIndex];
-					return list;
+					return variables[rowIndex];
 				}
 			}
 			return EnumerateInternal();
@@ -207,8 +206,7 @@ namespace PeldaZo.InteractiveScript
 			{
 				if (rowIndex >= 0 && variables.Count > rowIndex)
 				{
-					VariablesList list = variables[rowIndex];
-					return list.ID;
+					return variables[rowIndex].ID;
 				}
 			}
 			else
